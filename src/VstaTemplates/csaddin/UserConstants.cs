@@ -1,0 +1,6 @@
+namespace VstaTemplate
+{
+    public static class UserConstants
+    {
+    }
+}

@@ -1,0 +1,4 @@
+Namespace VstaTemplate
+    Public Module UserConstants
+    End Module
+End Namespace
