@@ -10,30 +10,32 @@ using Xunit;
 
 namespace Vsta.Host.Tests
 {
-    public class VstaHostTests
+    public class VstaHostTests : IDisposable
     {
         private readonly IVstaHost _host = VstaHost.Instance();
 
+        private readonly List<string> _dialogs = new List<string>();
+        private readonly Timer _timer = new Timer { Interval = 100 };
+
         /// <summary>
-        /// Runs the action, closing each dialog it shows; returns the dialogs' texts.
+        /// Closes each dialog that a test shows, keeping its text.
         /// </summary>
-        internal static List<string> Dialogs(Action action)
+        public VstaHostTests()
         {
-            var texts = new List<string>();
-            using (var timer = new Timer { Interval = 100 })
+            _timer.Tick += (sender, e) =>
             {
-                timer.Tick += (sender, e) =>
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        texts.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form));
-                        form.Close();
-                    }
-                };
-                timer.Start();
-                action();
-            }
-            return texts;
+                    _dialogs.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form));
+                    form.Close();
+                }
+            };
+            _timer.Start();
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
         }
 
         private string Create(bool isVb)
@@ -74,13 +76,19 @@ namespace Vsta.Host.Tests
             var eventsFile = Create(isVb);
             TypeInEvent(eventsFile, "TimeZero", code);
             File.AppendAllText(eventsFile, "stray text");
+            var console = new StringWriter();
+            Console.SetOut(console);
 
+            _host.ShowIde();
             _host.LoadProject(userConstants, "TimeZero", isVb);
+
+            Assert.Contains("IDE: current element is TimeZero", console.ToString());
 
             Assert.True(_host.IsRunnable());
             Assert.True(_host.RunProject("TimeZero"));
             Assert.Equal(2, _host.SimulationData.Unit.Count);
             Assert.DoesNotContain("stray text", File.ReadAllText(eventsFile));
+            Assert.Empty(_dialogs);
             _host.Dispose();
         }
 
@@ -90,12 +98,9 @@ namespace Vsta.Host.Tests
             TypeInEvent(Create(false), "SimStart", "data.Unit.Add(42);");
             _host.LoadProject("", "SimStart", false);
 
-            var ran = true;
-            var dialogs = Dialogs(() => ran = _host.RunProject("SimStart"));
-
-            Assert.False(ran);
-            Assert.Contains("Project is not runnable. User code is in error:", dialogs.Single());
-            Assert.Contains("File: Events.cs Line: 10", dialogs.Single());
+            Assert.False(_host.RunProject("SimStart"));
+            Assert.Contains("Project is not runnable. User code is in error:", _dialogs.Single());
+            Assert.Contains("File: Events.cs Line: 10", _dialogs.Single());
         }
 
         [Fact]
@@ -125,7 +130,9 @@ namespace Vsta.Host.Tests
             Create(false);
             _host.Dispose();
 
-            Assert.Equal(new[] { "Failure in VstaHost::RunProject: Project has not been created." }, Dialogs(() => _host.RunProject("SimStart")));
+            _host.RunProject("SimStart");
+
+            Assert.Equal(new[] { "Failure in VstaHost::RunProject: Project has not been created." }, _dialogs);
         }
 
         [Fact]
@@ -143,6 +150,7 @@ namespace Vsta.Host.Tests
 
             Assert.Equal(new[] { "EndOfTime", "SimCustomize", "SimEnd", "SimEvent", "SimStart", "TimeZero" }, container.Methods.Keys.OrderBy(k => k));
             Assert.All(container.Methods.Values, Assert.NotNull);
+            Assert.Empty(_dialogs);
             container.Unload();
         }
     }
