@@ -130,7 +130,7 @@ namespace Vsta.Host.Tests
             Create(false);
             _host.Dispose();
 
-            _host.RunProject("SimStart");
+            Assert.False(_host.RunProject("SimStart"));
 
             Assert.Equal(new[] { "Failure in VstaHost::RunProject: Project has not been created." }, _dialogs);
         }

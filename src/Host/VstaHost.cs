@@ -97,7 +97,7 @@ namespace Vsta.Host
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("Failure in VstaHost::ShowIde: {0}", ex.Message));
+                System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::ShowIde: {0}", ex.Message));
             }
         }
         public void CreateProject(string templatePath, bool isVb)
@@ -132,7 +132,7 @@ namespace Vsta.Host
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(string.Format("Failure in VstaHost::CreateProject: {0}", ex.Message));
+                    System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::CreateProject: {0}", ex.Message));
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace Vsta.Host
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(string.Format("Failure in VstaHost::LoadProject: {0}", ex.Message));
+                    System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::LoadProject: {0}", ex.Message));
                 }
             }
         }
@@ -236,7 +236,8 @@ namespace Vsta.Host
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(string.Format("Failure in VstaHost::RunProject: {0}", ex.Message));
+                    System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::RunProject: {0}", ex.Message));
+                    return false;
                 }
             }
 
@@ -362,7 +363,7 @@ namespace Vsta.Host
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(string.Format("Failure in VstaHost::Dispose: {0}", ex.Message));
+                    System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::Dispose: {0}", ex.Message));
                 }
             }
         }
