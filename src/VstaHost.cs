@@ -15,7 +15,7 @@ namespace Vsta.Host
     {
         #region Properties & Members
         private static VstaHost _instance;
-        private readonly object _lock0, _lock1, _lock2, _lock3, _lock4, _lock5;
+        private readonly object _createLock, _loadLock, _runLock, _debugLock, _disposeLock, _dataLock;
         private string _projectPath;
         private bool _runError;
         private ConcurrentDictionary<int, Session> Sessions { get; set; }
@@ -67,12 +67,12 @@ namespace Vsta.Host
         }
         private VstaHost()
         {
-            _lock0 = new object();
-            _lock1 = new object();
-            _lock2 = new object();
-            _lock3 = new object();
-            _lock4 = new object();
-            _lock5 = new object();
+            _createLock = new object();
+            _loadLock = new object();
+            _runLock = new object();
+            _debugLock = new object();
+            _disposeLock = new object();
+            _dataLock = new object();
 
             _projectPath = string.Empty;
 
@@ -103,7 +103,7 @@ namespace Vsta.Host
         public void CreateProject(string templatePath, bool isVb)
         {
             var templateFile = isVb ? "VstaTemplate.vbproj" : "VstaTemplate.csproj";
-            lock (_lock0)
+            lock (_createLock)
             {
                 try
                 {
@@ -141,7 +141,7 @@ namespace Vsta.Host
             var templateFile = isVb ? "VstaTemplate.vbproj" : "VstaTemplate.csproj";
             var userConstantsFile = isVb ? "UserConstants.vb" : "UserConstants.cs";
             var eventsFile = isVb ? "Events.vb" : "Events.cs";
-            lock (_lock1)
+            lock (_loadLock)
             {
                 try
                 {
@@ -152,30 +152,30 @@ namespace Vsta.Host
                         InitData();
                     }
 
-                    var tempFile = Path.Combine(GetProjectPath(), templateFile);
-                    FileHelper.SearchReplaceString(tempFile, @"Titan.Domain.dll", string.Format(@"<HintPath>{0}\Titan.Domain.dll</HintPath>", FileHelper.GetDomainPath()), true);
-                    FileHelper.SearchReplaceString(tempFile, @"Vsta.Host.dll", string.Format(@"<HintPath>{0}\Vsta.Host.dll</HintPath>", FileHelper.GetDomainPath()), true);
-                    FileHelper.SearchReplaceString(tempFile, @"Vsta.Callback.Client.dll", string.Format(@"<HintPath>{0}\Vsta.Callback.Client.dll</HintPath>", FileHelper.GetDomainPath()), true);
+                    var projectFilePath = Path.Combine(GetProjectPath(), templateFile);
+                    FileHelper.SearchReplaceString(projectFilePath, @"Titan.Domain.dll", string.Format(@"<HintPath>{0}\Titan.Domain.dll</HintPath>", FileHelper.GetDomainPath()), true);
+                    FileHelper.SearchReplaceString(projectFilePath, @"Vsta.Host.dll", string.Format(@"<HintPath>{0}\Vsta.Host.dll</HintPath>", FileHelper.GetDomainPath()), true);
+                    FileHelper.SearchReplaceString(projectFilePath, @"Vsta.Callback.Client.dll", string.Format(@"<HintPath>{0}\Vsta.Callback.Client.dll</HintPath>", FileHelper.GetDomainPath()), true);
 
-                    var usertempFile = Path.Combine(GetProjectPath(), userConstantsFile);     // add user constants here (static declarations)
+                    var userConstantsPath = Path.Combine(GetProjectPath(), userConstantsFile);     // add user constants here (static declarations)
                     if (isVb)
                     {
-                        FileHelper.ClearClass(usertempFile, "Namespace", "End Namespace", isVb);
-                        FileHelper.ReplaceClass(usertempFile, userConstants, "Namespace VstaTemplate", "", "End Namespace");
+                        FileHelper.ClearClass(userConstantsPath, "Namespace", "End Namespace", isVb);
+                        FileHelper.ReplaceClass(userConstantsPath, userConstants, "Namespace VstaTemplate", "", "End Namespace");
                     }
                     else
                     {
-                        FileHelper.ClearClass(usertempFile, "{", "}", isVb);
-                        FileHelper.ReplaceClass(usertempFile, userConstants, "namespace VstaTemplate", "{", "}");
+                        FileHelper.ClearClass(userConstantsPath, "{", "}", isVb);
+                        FileHelper.ReplaceClass(userConstantsPath, userConstants, "namespace VstaTemplate", "{", "}");
                     }
-                    var tempFile2 = Path.Combine(GetProjectPath(), eventsFile);      // delete Temp Events - to resolve duplicate classes
+                    var eventsPath = Path.Combine(GetProjectPath(), eventsFile);      // delete Temp Events - to resolve duplicate classes
                     if (isVb)
                     {
-                        FileHelper.CleanupClassVb(tempFile2);
+                        FileHelper.CleanupClassVb(eventsPath);
                     }
                     else
                     {
-                        FileHelper.CleanupClassCs(tempFile2);
+                        FileHelper.CleanupClassCs(eventsPath);
                     }
 
                     var storage = new ProjectStorage(GetProjectPath());
@@ -192,8 +192,7 @@ namespace Vsta.Host
         }
         public bool RunProject(string eventName)
         {
-            bool retVal;
-            lock (_lock2)
+            lock (_runLock)
             {
                 try
                 {
@@ -274,9 +273,8 @@ namespace Vsta.Host
         }
         public void DebugProject(string eventName)
         {
-           lock (_lock3) 
-                
-           {
+            lock (_debugLock)
+            {
                 try
                 {
                     if (Project == null)
@@ -296,7 +294,7 @@ namespace Vsta.Host
                 {
                     System.Windows.Forms.MessageBox.Show(string.Format("Failure in VstaHost::DebugProject: {0}", ex.Message));
                 }
-           }
+            }
         }
         public void StopDebuggingProject()
         {
@@ -338,7 +336,7 @@ namespace Vsta.Host
         }
         public void Dispose()
         {
-            lock (_lock4)
+            lock (_disposeLock)
             {
                 try
                 {
@@ -395,12 +393,12 @@ namespace Vsta.Host
             {
                 if (ideBusy)
                 {
-                    var pi = Project.GetProjectItem(isVb ? "Events.vb" : "Events.cs");
+                    var projectItem = Project.GetProjectItem(isVb ? "Events.vb" : "Events.cs");
 
-                    var pce = pi.GetCodeElements();
-                    var pce2 = pce.FirstOrDefault(ce => ce.Name == eventName);
+                    var codeElements = projectItem.GetCodeElements();
+                    var codeElement = codeElements.FirstOrDefault(ce => ce.Name == eventName);
                     // Select where we want to start debugging
-                    pce2?.Activate();
+                    codeElement?.Activate();
                 }
             }
 
@@ -431,12 +429,12 @@ namespace Vsta.Host
 
             return false;
         }
- #endregion
+        #endregion
 
         #region Misc Methods
         public void InitData()
         {
-            lock (_lock5)
+            lock (_dataLock)
             {
                 this.SimulationData = new SimulationData
                 {
