@@ -75,9 +75,6 @@ namespace Vsta.Host
             VstaBinaryManager.CreateBinaryItem(VstaBinaryManager.VstaAssemblyItem, VstaBinaryManager.VstaAssemblyPath);
             VstaBinaryManager.CreateBinaryItem(VstaBinaryManager.VstaPdbItem, VstaBinaryManager.VstaSymbolsPath);
 
-            var process = Process.GetCurrentProcess();
-            var processId = process.Id;
-
             _debugStartingEventName = string.Format(GlobalConstants.DebugStartingEventNameFormat, projectId);
             _debuggeeReadyEventName = string.Format(GlobalConstants.DebuggeeReadyEventNameFormat, projectId);
 
@@ -105,24 +102,23 @@ namespace Vsta.Host
             }
 
             // Now wait until the VSA module had a chance to arrive
-            const uint DEBUGGEE_READY_TIMEOUT = 60000; // Wait no more than 1 min for the debuggee to get ready
-            uint dwWaitResult = WaitForSingleObject(hEvent, DEBUGGEE_READY_TIMEOUT);
+            // Wait no more than 1 min for the debuggee to get ready
+            uint dwWaitResult = WaitForSingleObject(hEvent, Win32Constants.TIME_OUT);
             switch (dwWaitResult)
             {
-                case 0x00000000: // signalled
+                case Win32Constants.WAIT_OBJECT_0: // signalled
                     break;
-                case 0x00000080: // abandoned
-                case 0x00000102: // WAIT_TIMEOUT
+                case Win32Constants.WAIT_ABANDONED:
+                case Win32Constants.WAIT_TIMEOUT:
                     System.Windows.Forms.MessageBox.Show("Timeout error trying to create VSTA host process.");
                     return null;
-                case 0xFFFFFFFF:
+                case Win32Constants.WAIT_FAILED:
                     int lastError = Marshal.GetLastWin32Error();
                     System.Windows.Forms.MessageBox.Show(string.Format("Wait failed error trying to create VSTA host process. Error = {0}", lastError));
                     break;
             }
 
-            var debugHostProcess = Process.GetProcessById(_pi.dwProcessId);
-            return debugHostProcess;
+            return Process.GetProcessById(_pi.dwProcessId);
         }
         private string GetDebugHostPath()
         {
@@ -145,11 +141,7 @@ namespace Vsta.Host
             var secAttr = new SECURITY_ATTRIBUTES();
             var thrdAttr = new SECURITY_ATTRIBUTES();
 
-            const uint CREATE_NEW_CONSOLE = 0x00000010;
-
-            var bCreated = CreateProcess(null, commandLine, ref secAttr, ref thrdAttr, true, CREATE_NEW_CONSOLE, IntPtr.Zero, null, ref si, out pi);
-
-            return bCreated;
+            return CreateProcess(null, commandLine, ref secAttr, ref thrdAttr, true, Win32Constants.CREATE_NEW_CONSOLE, IntPtr.Zero, null, ref si, out pi);
         }
         private void SerializeData()
         {
@@ -199,9 +191,8 @@ namespace Vsta.Host
             {
                 MessageBox.Show("Invalid project ID");
             }
-            EventWaitHandle han = null;
-            han = EventWaitHandle.OpenExisting(_debugStartingEventName);
-            if (!han.Set())
+            var debugStartingEvent = EventWaitHandle.OpenExisting(_debugStartingEventName);
+            if (!debugStartingEvent.Set())
             {
                 System.Windows.Forms.MessageBox.Show("Could not tell debbuggee to start running the addin code.");
             }
