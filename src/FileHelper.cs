@@ -14,8 +14,7 @@ namespace Vsta.Host
         /// <returns></returns>
         public static string GetDomainPath()
         {
-            var path = AppDomain.CurrentDomain.BaseDirectory;
-            return path;
+            return AppDomain.CurrentDomain.BaseDirectory;
         }
 
         /// <summary>
@@ -24,8 +23,7 @@ namespace Vsta.Host
         /// <returns></returns>
         public static string GetProjectPath()
         {
-            var path = Path.Combine(GetDomainPath(), "TitanEvents");
-            return path;
+            return Path.Combine(GetDomainPath(), "TitanEvents");
         }
 
         /// <summary>
@@ -34,8 +32,7 @@ namespace Vsta.Host
         /// <returns></returns>
         public static string GetProjectSolutionFile()
         {
-            var path = Path.Combine(GetProjectPath(), "VstaTemplate.csproj");
-            return path;
+            return Path.Combine(GetProjectPath(), "VstaTemplate.csproj");
         }
 
         /// <summary>
@@ -51,7 +48,7 @@ namespace Vsta.Host
             try
             {
                 var lines = File.ReadLines(file);
-                var reWrite = lines.ToArray().Select(line => line).ToList();
+                var reWrite = lines.ToList();
                 sw = File.CreateText(file);
                 for (var i = 0; i < reWrite.Count; i++)
                 {

@@ -17,7 +17,7 @@ namespace Vsta.Host
         public bool ItemExists(string itemName)
         {
             var strPath = Path.Combine(_rootDirectory, itemName);  // project/directory path  
-            return (File.Exists(strPath));
+            return File.Exists(strPath);
         }
 
 
@@ -30,8 +30,7 @@ namespace Vsta.Host
                 var fm = writeAccess ? FileMode.OpenOrCreate : FileMode.Open;
 
                 // Create or open the backing file  
-                var fs = File.Open(strPath, fm);
-                return fs;
+                return File.Open(strPath, fm);
             }
             catch (Exception ex)
             {

@@ -252,8 +252,7 @@ namespace Vsta.Host
                 }
                 sb.AppendLine();
             }
-            var errorMessage = sb.ToString();
-            MessageBox.Show(errorMessage);
+            MessageBox.Show(sb.ToString());
         }
 
         private string GetSourceErrors(SourceError[] sourceErrors)
@@ -265,8 +264,7 @@ namespace Vsta.Host
             {
                 sb.AppendLine($"File: {sourceError.FileName} Line: {sourceError.LineNumber} Column: {sourceError.ColumnNumber} {sourceError.Description}");
             }
-            var message = sb.ToString();
-            return message;
+            return sb.ToString();
         }
 
         public void Dispose()
